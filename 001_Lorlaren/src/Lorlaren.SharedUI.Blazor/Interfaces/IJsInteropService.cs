@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Lorlaren.SharedUI.Blazor.Interfaces
+{
+    public interface IJsInteropService
+    {
+        Task<string> GetCurrentTheme();
+    }
+}
