@@ -91,6 +91,13 @@ public class TelerikGrid<TItem> : ComponentBase, IGridColumnHost
 
 		_rows = args.Data?.Cast<object>().ToList() ?? new List<object>();
 		_total = args.Total;
+		// A read after the filters changed may leave the page past the last one: show the last page instead.
+		if (_page > PageCount)
+		{
+			_page = PageCount;
+			await ReadAsync();
+			return;
+		}
 		StateHasChanged();
 	}
 
