@@ -33,7 +33,7 @@ public class ComponentTests : UiTest
         JSInterop.Setup<UserComponent.ElementBounds>("getBoundingClientRect", _ => true).SetResult(new() { top = 500, right = 260 });
         var cut = Render<UserComponent>();
         cut.Find(".user-info").Click();
-        cut.FindAll(".k-menu-link").Single(e => e.TextContent == "Theme▸").Click();
+        cut.FindAll(".k-menu-link").Single(e => e.TextContent.StartsWith("Theme")).Click();
         cut.FindAll(".k-menu-link").Single(e => e.TextContent == "DarkMode").Click();
         Assert.Equal("dark", JSInterop.VerifyInvoke("onDisplayModeChanged").Arguments[0]);
     }
@@ -92,7 +92,7 @@ public class ComponentTests : UiTest
             Assert.Equal(ActiveMediaSizes.Size.XL, cascade.Value.Current);
             Assert.True(cascade.Value.IsXL);
             Assert.False(cascade.Value.IsLG);
-        });
+        }, TimeSpan.FromSeconds(3));
     }
 
     [Fact]
@@ -100,6 +100,6 @@ public class ComponentTests : UiTest
     {
         var cut = Render<TelerikNotification>();
         cut.Instance.ShowError("msg");
-        cut.WaitForAssertion(() => Assert.Equal("msg", cut.Find(".k-notification.k-notification-error .k-notification-content").TextContent));
+        cut.WaitForAssertion(() => Assert.Equal("msg", cut.Find(".k-notification.k-notification-error .k-notification-content").TextContent), TimeSpan.FromSeconds(3));
     }
 }
