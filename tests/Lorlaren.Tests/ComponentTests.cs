@@ -38,11 +38,30 @@ public class ComponentTests : UiTest
         Assert.Equal("dark", JSInterop.VerifyInvoke("onDisplayModeChanged").Arguments[0]);
     }
 
+    [Fact]
+    public void UserComponent_language_is_stored_before_the_reload()
+    {
+        Auth.SetAuthorized("ana");
+        var store = JSInterop.SetupVoid("Lorlaren.userCulture.set", _ => true);
+        var nav = Services.GetRequiredService<BunitNavigationManager>();
+        JSInterop.Setup<UserComponent.ElementBounds>("getBoundingClientRect", _ => true).SetResult(new());
+        var cut = Render<UserComponent>();
+        cut.Find(".user-info").Click();
+        cut.FindAll(".k-menu-link").Single(e => e.TextContent.StartsWith("Language")).Click();
+        cut.FindAll(".k-menu-link").Single(e => e.TextContent == "en").Click();
+        cut.Find(".btn-primary").Click();
+        Assert.Equal("en", store.VerifyInvoke("Lorlaren.userCulture.set").Arguments[0]);
+        Assert.Empty(nav.History);
+        store.SetVoidResult();
+        cut.WaitForAssertion(() => Assert.True(nav.History.Single().Options.ForceLoad));
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
     public void LanguageSelector_asks_before_changing(bool confirm)
     {
+        var store = JSInterop.SetupVoid("Lorlaren.userCulture.set", _ => true);
         var cut = Render<LanguageSelector>();
         var nav = Services.GetRequiredService<BunitNavigationManager>();
         Assert.Equal("1", cut.Find("select").GetAttribute("value")); // options "en", "fr"; current "fr"
@@ -51,8 +70,10 @@ public class ComponentTests : UiTest
         cut.Find(confirm ? ".btn-primary" : ".btn-secondary").Click();
         if (confirm)
         {
-            Assert.Equal("en", JSInterop.VerifyInvoke("Lorlaren.userCulture.set").Arguments[0]);
-            Assert.True(nav.History.Single().Options.ForceLoad);
+            Assert.Equal("en", store.VerifyInvoke("Lorlaren.userCulture.set").Arguments[0]);
+            Assert.Empty(nav.History);
+            store.SetVoidResult();
+            cut.WaitForAssertion(() => Assert.True(nav.History.Single().Options.ForceLoad));
             return;
         }
         Assert.Empty(cut.FindAll(".k-window"));

@@ -11,7 +11,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Lorlaren.SharedUI.Blazor.Components;
 
-public class DisconnectedBar : ComponentBase
+public class DisconnectedBar : ComponentBase, IDisposable
 {
 	[Inject]
 	private IJSRuntime JS { get; set; }
@@ -45,6 +45,11 @@ public class DisconnectedBar : ComponentBase
 		SetLoginUrl();
 
 		await base.OnInitializedAsync();
+	}
+
+	public void Dispose()
+	{
+		Navigation.LocationChanged -= LocationChangedHandler;
 	}
 
 	private string _loginUrl;

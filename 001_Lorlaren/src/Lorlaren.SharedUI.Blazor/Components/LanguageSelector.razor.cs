@@ -72,12 +72,14 @@ namespace Lorlaren.SharedUI.Blazor.Components
             StateHasChanged();
         }
 
-        private void ChangeLanguage()
+        private async Task ChangeLanguage()
         {
-            // Confirming the language already in use saves nothing and does not reload.
+            // Confirming the language already in use saves nothing and does not reload; it only
+            // closes the dialog.
+            ConfirmationDialogVisible = false;
             if (_currentBeforeChange != _current)
             {
-                _userCultureService.SetCulture(_current);
+                await _userCultureService.SetCulture(_current);
                 // A full reload is forced because the new culture is only applied when the
                 // application starts again; plain in-app navigation would keep the old strings.
                 Navigation.NavigateTo(Navigation.Uri, forceLoad: true);

@@ -247,11 +247,11 @@ public partial class UserComponent : IDisposable
         }
     }
 
-    private void ChangeLanguage()
+    private async Task ChangeLanguage()
     {
         if (_currentLanguage != _currentLanguageBeforeChange)
         {
-            _ = _userCultureService.SetCulture(_currentLanguage!);
+            await _userCultureService.SetCulture(_currentLanguage!);
             // Passing forceLoad as true reloads the whole app, so the culture just stored takes
             // effect on every component.
             Navigation.NavigateTo(Navigation.Uri, true);
@@ -284,7 +284,7 @@ public partial class UserComponent : IDisposable
         if (state?.User?.Identity is not null)
         {
             userEmail = state?.User?.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
-            var firstName = state?.User?.FindFirst("given_name")?.Value ?? "";
+            var firstName = state?.User?.FindFirst("given_name")?.Value;
             if (firstName is not null)
             {
                 var lastName = state?.User?.FindFirst("family_name")?.Value ?? "";
@@ -295,7 +295,8 @@ public partial class UserComponent : IDisposable
             }
         }
 
-        // When there is no identity, both names fall back to Identity.Name, which may be null.
+        // When there is no identity or no given name, both names fall back to Identity.Name, which
+        // may be null.
         return (state?.User?.Identity?.Name!, state?.User?.Identity?.Name!, userLoginName, userEmail);
     }
 

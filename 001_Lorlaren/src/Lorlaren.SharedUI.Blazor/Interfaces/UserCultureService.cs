@@ -26,9 +26,9 @@ namespace Lorlaren.SharedUI.Blazor.Interfaces
 
         public async Task SetCulture(string cultureId)
         {
-            // Matches by two-letter language only, case-insensitive; unknown codes are ignored and
-            // nothing is stored.
-            var culture = Cultures.FirstOrDefault(x => x.TwoLetterISOLanguageName.Equals(cultureId, StringComparison.OrdinalIgnoreCase));
+            // Matches by two-letter language or by a supported culture's full name, such as "fr-CA",
+            // case-insensitive; unknown codes are ignored and nothing is stored.
+            var culture = Cultures.FirstOrDefault(x => x.TwoLetterISOLanguageName.Equals(cultureId, StringComparison.OrdinalIgnoreCase) || x.Name.Equals(cultureId, StringComparison.OrdinalIgnoreCase));
             if (culture != null)
             {
                 await _js.InvokeVoidAsync("Lorlaren.userCulture.set", culture.TwoLetterISOLanguageName);
