@@ -2,6 +2,7 @@ using Bunit.TestDoubles;
 using Lorlaren.Billing.Client.Api;
 using Lorlaren.Billing.Client.Pages;
 using Lorlaren.Billing.Shared.Invoices;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Lorlaren.Tests;
@@ -70,5 +71,16 @@ public class InvoicesTests : UiTest
         _api.Accounts = ["A1"];
         var cut = RenderAs(Default);
         cut.WaitForAssertion(() => Assert.Contains(Errors, e => e.Exception == _api.SearchError), Wait);
+    }
+
+    [Fact]
+    public void Search_without_access_token_shows_an_empty_list_and_no_error()
+    {
+        _api.SearchError = new AccessTokenNotAvailableException(null!, new AccessTokenResult(AccessTokenResultStatus.RequiresRedirect, null!, "authentication/login", null), null);
+        _api.Accounts = ["A1"];
+        var cut = RenderAs(Default);
+        cut.WaitForAssertion(() => Assert.NotNull(_api.Search), Wait);
+        cut.WaitForAssertion(() => Assert.Equal("NoRowsMessage", cut.Find(".k-grid-norecords").TextContent), Wait);
+        Assert.Empty(Errors);
     }
 }

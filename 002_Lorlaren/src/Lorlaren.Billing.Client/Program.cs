@@ -135,11 +135,11 @@ public class Program
     {
         var logLevel = await tempJsRuntime.InvokeAsync<string>("LogLevel.get");
         
-        // In PROD and TEST an empty stored level is saved as Warning for later loads, but this
-        // load still falls back to Information because logLevel was read earlier.
+        // In PROD and TEST an empty stored level is saved as Warning, for this load and later ones.
         if (new[] { "PROD", "TEST" }.Contains(builder.HostEnvironment.Environment) && string.IsNullOrWhiteSpace(logLevel))
         {
             await tempJsRuntime.InvokeAsync<string>("LogLevel.set", "Warning");
+            logLevel = "Warning";
         }
 
         // Parsing ignores case; an empty or unknown value falls back to Information.

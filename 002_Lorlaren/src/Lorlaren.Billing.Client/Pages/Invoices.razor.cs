@@ -540,7 +540,9 @@ public partial class Invoices : ComponentBase
         catch (AccessTokenNotAvailableException ex)
         {
             await JS.InvokeVoidAsync("console.error", "CATCH: " + ex.ToString());
-            return await GetInvoices(args);
+            // The message handler has already marked the session lost, so the disconnected bar
+            // offers the login; the same call would only fail again.
+            return CreateEmptyResponse();
         }
         catch (Exception ex)
         {

@@ -75,7 +75,8 @@ public class SystemService : ISystemService
     {
         try
         {
-            var apiService = _serviceScopeFactory.CreateScope().ServiceProvider.GetRequiredService<IApiService>();
+            using var scope = _serviceScopeFactory.CreateScope();
+            var apiService = scope.ServiceProvider.GetRequiredService<IApiService>();
             var version = await apiService.Settings.GetVersionAsync();
             var clientVersion = await _js.InvokeAsync<string>("AppVersion.Current");
             Console.WriteLine($"Checking for a new Version. (Client: {clientVersion} - Server: {version})");
