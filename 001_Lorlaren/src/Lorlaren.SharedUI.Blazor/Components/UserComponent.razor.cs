@@ -105,8 +105,7 @@ public partial class UserComponent : IDisposable
         var currentTheme = await JsInteropService.GetCurrentTheme() ?? "system";
         // Items are appended to the same list the context menu is bound to. Order of adding is the
         // order shown: theme, then language, then logout.
-        var menuItems = MenuItems;
-        menuItems.Add(new MenuItem()
+        MenuItems.Add(new MenuItem()
         {
             Id = "themes",
             Text = L["Theme"],
@@ -142,7 +141,7 @@ public partial class UserComponent : IDisposable
 
         if (LanguageSelectorEnabled)
         {
-            menuItems.Add(new MenuItem()
+            MenuItems.Add(new MenuItem()
             {
                 Id = "languages",
                 Text = L["Language"],
@@ -159,7 +158,7 @@ public partial class UserComponent : IDisposable
             });
         }
 
-        menuItems.Add(new MenuItem()
+        MenuItems.Add(new MenuItem()
         {
             Id = "logout",
             Text = L["Logout"],

@@ -118,8 +118,7 @@ public partial class Invoices : ComponentBase
             // labels.
             await L_Invoices.LoadAsync(true);
 
-            var canAccessAllClientsAndGroups = await CheckIfUserCanAccessAllClientsAndGroups();
-            _canAccessAllClientsAndGroups = canAccessAllClientsAndGroups;
+            _canAccessAllClientsAndGroups = await CheckIfUserCanAccessAllClientsAndGroups();
 
             await InitializeControls();
 
@@ -477,8 +476,7 @@ public partial class Invoices : ComponentBase
     {
         // With no Content-Disposition header the empty string is parsed.
         var contentDisposition = response.Headers["Content-Disposition"].FirstOrDefault() ?? "";
-        var fileName = ContentDispositionHeaderValue.Parse(contentDisposition).FileName;
-        return fileName;
+        return ContentDispositionHeaderValue.Parse(contentDisposition).FileName;
     }
 
     protected async Task ReadItems(GridReadEventArgs args)
