@@ -1,4 +1,4 @@
-// One short test a job of shared/PLAN.md that runs in the browser, against the stand-in server.
+// End-to-end tests of what a user does in the portal, in the browser, against the stand-in server.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { base, version, startAll, stopAll, signIn, rows } from './support.mjs';
