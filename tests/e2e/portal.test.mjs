@@ -23,7 +23,7 @@ test('start: the server hosts the client, which stores the PROD log level and re
 test('sign in shows the user in the menu; a wrong password is refused; logout ends the session', T, async () => {
     const context = await (await signIn('admin')).context();
     const page = context.pages()[0];
-    assert.equal(await page.textContent('.user-info .user-display-name'), 'Ana L.');
+    await page.waitForSelector('.user-info .user-display-name:text-is("Ana L.")');
     assert.equal(await page.textContent('.user-info .user-login-name'), 'admin');
     await openUserMenu(page);
     await page.click('.user-menu >> text=Se déconnecter');
